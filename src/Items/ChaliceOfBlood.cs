@@ -1,0 +1,84 @@
+using RoR2;
+using UnityEngine.Networking;
+
+namespace LowKeyMidItems.Items
+{
+    internal static class ChaliceOfBlood
+    {
+        public static ItemDef ItemDef;
+
+        private const float BlibChance = 10f;
+        private const float BlibRange = 60f;
+
+        /// <summary>
+        /// Runs after the original skill, on the server only, and rolls 10% per activation,
+        /// luck-adjusted by the master.
+        /// </summary>
+        private static void OnSkillActivated(On.RoR2.CharacterBody.orig_OnSkillActivated orig, CharacterBody self, GenericSkill skill)
+        {
+            orig.Invoke(self, skill);
+            if (!NetworkServer.active || ItemFactory.Count(self, ItemDef) <= 0 || !Util.CheckRoll(BlibChance, self.master))
+            {
+                return;
+            }
+            CharacterBody target = FindTarget(self);
+            if ((bool)target)
+            {
+                FeralScrungler.ApplyBlib(target, self.master);
+            }
+        }
+
+        private static CharacterBody FindTarget(CharacterBody self)
+        {
+            // Searches in every direction (180-degree cone) within 60 units with line of sight,
+            // nearest first.
+            BullseyeSearch search = new BullseyeSearch
+            {
+                searchOrigin = self.inputBank ? self.inputBank.aimOrigin : self.corePosition,
+                searchDirection = self.inputBank ? self.inputBank.aimDirection : self.transform.forward,
+                maxDistanceFilter = BlibRange,
+                maxAngleFilter = 180f,
+                teamMaskFilter = TeamMask.GetEnemyTeams(self.teamComponent.teamIndex),
+                filterByLoS = true,
+                sortMode = BullseyeSearch.SortMode.Distance
+            };
+            search.RefreshCandidates();
+            foreach (HurtBox hurtBox in search.GetResults())
+            {
+                // Takes the nearest living hurt box; null when nothing in range qualifies.
+                if ((bool)hurtBox.healthComponent && hurtBox.healthComponent.alive)
+                {
+                    return hurtBox.healthComponent.body;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Any blib applied by a holder of this item ends the run as a win, which is why it is
+        /// called from every ApplyBlib.
+        /// </summary>
+        public static void OnBlibApplied(CharacterMaster source)
+        {
+            if (!(bool)source || ItemFactory.Count(source, ItemDef) <= 0)
+            {
+                return;
+            }
+            Run run = Run.instance;
+            // Skipped once game over has begun, so several blibs in one frame don't start it
+            // twice.
+            if (!(bool)run || run.isGameOverServer)
+            {
+                return;
+            }
+            CharacterBody sourceBody = source.GetBody();
+            Chat.SimpleChatMessage message = new Chat.SimpleChatMessage
+            {
+                baseToken = "LKM_CHALICE_WIN",
+                paramTokens = new[] { sourceBody ? sourceBody.GetUserName() : "Someone" }
+            };
+            Chat.SendBroadcastChat(message);
+            run.BeginGameOver(RoR2Content.GameEndings.MainEnding);
+        }
+    }
+}
