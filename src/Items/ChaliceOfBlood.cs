@@ -1,3 +1,4 @@
+using R2API;
 using RoR2;
 using UnityEngine.Networking;
 
@@ -9,6 +10,20 @@ namespace LowKeyMidItems.Items
 
         private const float BlibChance = 10f;
         private const float BlibRange = 60f;
+
+        public static void Init()
+        {
+            ItemDef = ItemFactory.CreateItem("ChaliceOfBlood", "ChaliceOfBlood", ItemFactory.CursedTier, "Chalice of Blood",
+                "Using a skill may blib a nearby enemy. Any blib you apply wins the run.",
+                "Using a skill has a <style=cIsDamage>10%</style> chance to apply <style=cIsDamage>blib</style> to the nearest visible enemy within <style=cIsUtility>60m</style>. Any <style=cIsDamage>blib</style> you apply <style=cIsUtility>wins the run</style>.",
+                "Drink from it and the world ends. Nobody said it would end badly.",
+                ItemTag.Utility);
+
+            LanguageAPI.Add("LKM_CHALICE_WIN",
+                "<color=#c9302c>{0} blibbed something while holding the chalice of blood. That counts as a win.</color>");
+
+            On.RoR2.CharacterBody.OnSkillActivated += OnSkillActivated;
+        }
 
         /// <summary>
         /// Runs after the original skill, on the server only, and rolls 10% per activation,

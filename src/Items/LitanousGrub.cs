@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using R2API;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -20,6 +21,20 @@ namespace LowKeyMidItems.Items
     internal static class LitanousGrub
     {
         public static ItemDef ItemDef;
+
+        public static void Init()
+        {
+            ItemDef = ItemFactory.CreateItem("LitanousGrub", "LitanousGrub", ItemTier.VoidTier1, "Litanous Grub",
+                "Picking it up rerolls your other items. <style=cIsVoid>Corrupts all Plungers</style>.",
+                "Picking up a grub <style=cDeath>rerolls every other item</style> you hold into a random item of the <style=cIsUtility>same tier</style>, one copy at a time. Never rerolls into a Plunger or a grub. <style=cIsVoid>Corrupts all Plungers</style>.",
+                "It recites the litany of everything you own, and by the end of it none of it is yours anymore.\n\nIt seems pleased.",
+                ItemTag.Utility);
+
+            LanguageAPI.Add("LKM_GRUB_RUINED",
+                "<color=#ed7fcd>{0} picked up the litanous grub. Their build has been ruined.</color>");
+
+            Inventory.onInventoryChangedGlobal += OnInventoryChanged;
+        }
 
         // Server-only. Rerolls the build each time the permanent grub count goes up.
         static void OnInventoryChanged(Inventory inventory)

@@ -23,8 +23,8 @@ namespace LowKeyMidItems.Items
         {
             EquipmentDef = ItemFactory.CreateEquipment("OrbitalStrikeCannon", "OrbitalStrikeCannon",
                 cooldown: 10800f,
-                name: "Orbital Strike Cannon",
-                pickupText: "Call down an orbital strike. Worse than recycler.",
+                displayName: "Orbital Strike Cannon",
+                pickup: "Call down an orbital strike. Worse than recycler.",
                 description: "Call down an <style=cIsDamage>orbital strike</style> at your crosshair for <style=cIsDamage>100% damage</style>. Items caught in the blast are <style=cIsUtility>recycled</style> into an item of a <style=cDeath>worse tier</style>. Common items are recycled into <style=cDeath>nothing</style>. Still works in Hidden Realms.\n<style=cSub>worse than recycler</style>",
                 lore: "UES Safe Travels orbital support, how can we help?\n\"Uh, yeah, could I get a strike on that red item over there?\"\nConfirmed. Firing.\n\"Wait, why is it green now?\"\nThank you for choosing UES orbital support.\n\n[Coverage area: everywhere. Yes, even there. Sorry, Captain.]");
 

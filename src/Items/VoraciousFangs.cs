@@ -20,6 +20,28 @@ namespace LowKeyMidItems.Items
         private static GameObject furyInflictor;
         private static GameObject[] furyEffects;
 
+        public static void Init()
+        {
+            ItemDef = ItemFactory.CreateItem("VoraciousFangs", "VoraciousFangs", ItemTier.Tier3, "Voracious Fangs",
+                "Kills unleash an arcane fury. Enemies killed by a fury unleash another.",
+                "Killing an enemy unleashes an <style=cIsDamage>arcane fury</style> that deals <style=cIsDamage>600%</style> base damage to enemies within <style=cIsDamage>16m</style> <style=cStack>(+4m per stack)</style>, followed by <style=cIsDamage>5</style> <style=cStack>(+5 per stack)</style> explosions over <style=cIsUtility>1.5</style> seconds. Enemies killed by a fury unleash another fury. Bosses and execute-immune enemies are spared.",
+                "The fangs are never full. Feed them one and they go looking for the next, and the next, and the one standing behind that one.",
+                ItemTag.Damage, ItemTag.OnKillEffect);
+
+            // The inflictor is never in a fight itself; it only marks a Fury's damage, so it is kept across scenes.
+            furyInflictor = new GameObject("LKM_FuryInflictor");
+            Object.DontDestroyOnLoad(furyInflictor);
+            furyEffects = new[]
+            {
+                CloneEffect("RoR2/Base/Common/VFX/OmniExplosionVFX.prefab", "LKM_FuryExplosion"),
+                CloneEffect("RoR2/Base/Common/VFX/OmniExplosionVFXQuick.prefab", "LKM_FuryExplosionQuick"),
+                CloneEffect("RoR2/Base/Nullifier/NullifierDeathBombExplosion.prefab", "LKM_FuryVoidExplosion")
+            };
+
+            GlobalEventManager.onCharacterDeathGlobal += OnCharacterDeath;
+            RoR2Application.onFixedUpdate += UnleashPendingFuries;
+        }
+
         // --- Fury effect prefabs ------------------------------------------------
 
         private static GameObject CloneEffect(string key, string name)
