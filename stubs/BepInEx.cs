@@ -41,7 +41,6 @@ namespace BepInEx.Logging
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
 
         public void LogInfo(object data) => Log("Info", data);
-        public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
         void Log(string level, object data) => Console.WriteLine($"[{level,-7}: {SourceName}] {data}");
     }

@@ -333,7 +333,7 @@ namespace RoR2
         public float damage, procCoefficient = 1f;
         public bool crit, rejected;
         public GameObject attacker, inflictor;
-        public Vector3 position, force;
+        public Vector3 position;
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
     }

@@ -116,7 +116,6 @@ namespace RoR2
         internal static ItemDef[] itemDefs = new ItemDef[0];
         static readonly Dictionary<ItemRelationshipType, ItemDef.Pair[]> relationships = new Dictionary<ItemRelationshipType, ItemDef.Pair[]>();
 
-        public static int itemCount => itemDefs.Length;
         public static IEnumerable<ItemDef> allItemDefs => itemDefs;
         public static ItemDef GetItemDef(ItemIndex index) => index >= 0 && (int)index < itemDefs.Length ? itemDefs[(int)index] : null;
         public static ItemDef.Pair[] GetItemPairsForRelationship(ItemRelationshipType type) =>
@@ -164,7 +163,6 @@ namespace RoR2
 
     public struct PickupIndex
     {
-        public static readonly PickupIndex none = new PickupIndex(-1);
         public readonly int value;
         public PickupIndex(int value) { this.value = value; }
         public bool isValid => value >= 0 && value < PickupCatalog.pickupDefs.Count;

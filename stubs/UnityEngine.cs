@@ -69,7 +69,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public SceneManagement.Scene scene => new SceneManagement.Scene { isLoaded = inScene && !Scene.unloading };
 
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -158,8 +157,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Transform parent { get; private set; }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
@@ -303,7 +300,6 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
         public static float deltaTime = 0.02f;
         public static float fixedTime;
-        public static float time => fixedTime;
     }
 }
 

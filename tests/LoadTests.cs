@@ -31,6 +31,15 @@ namespace LowKeyMidItems.Tests
             Assert.NotEqual(BodyIndex.None, BodyCatalog.FindBodyIndex("LKMFatChudBody"));
         }
 
+        [Fact]
+        public void MissingAssetsAndIconsLoadAsNull()
+        {
+            Game.NewRun();
+            Assert.Null(ModAssets.Load<UnityEngine.GameObject>("RoR2/Base/Missing.prefab"));
+            Assert.Null(ModAssets.LoadSprite("Missing"));
+            Assert.Same(Plunger.ItemDef.pickupIconSprite, ModAssets.LoadSprite("Plunger"));
+        }
+
         static void AssertContent(string name, string pickup, string description, string lore, UnityEngine.Sprite icon, UnityEngine.GameObject model)
         {
             foreach (string token in new[] { name, pickup, description, lore })
