@@ -42,7 +42,7 @@ namespace BepInEx.Logging
 
         public void LogInfo(object data) => Log("Info", data);
         public void LogError(object data) => Log("Error", data);
-        void Log(string level, object data) => Console.WriteLine($"[{level,-7}: {SourceName}] {data}");
+        void Log(string level, object data) => Console.WriteLine($"[{level} : {SourceName}] {data}");
     }
 }
 

@@ -30,8 +30,7 @@ namespace UnityEngine
             if (o is GameObject go) go.keepOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object =>
-            original is GameObject go ? (T)(Object)Scene.Clone(go, true, go.name + "(Clone)") : original;
+        public static GameObject Instantiate(GameObject original) => Scene.Clone(original, true, original.name + "(Clone)");
 
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
