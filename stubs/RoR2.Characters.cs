@@ -342,14 +342,13 @@ namespace RoR2
     {
         public DamageInfo damageInfo;
         public CharacterBody victimBody, attackerBody;
-        public CharacterMaster victimMaster, attackerMaster;
+        public CharacterMaster attackerMaster;
         public bool victimIsElite;
 
         public DamageReport(DamageInfo damageInfo, HealthComponent victim)
         {
             this.damageInfo = damageInfo;
             victimBody = victim.body;
-            victimMaster = victimBody.master;
             victimIsElite = victimBody.isElite;
             attackerBody = damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
             attackerMaster = attackerBody ? attackerBody.master : null;
