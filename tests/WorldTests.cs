@@ -121,16 +121,16 @@ namespace LowKeyMidItems.Tests
             PurchaseInteraction chest = Interactable<ChestBehavior>(CostTypeIndex.Money, 25), bought = Interactable<ChestBehavior>(CostTypeIndex.Money, 25),
                 lunar = Interactable<ChestBehavior>(CostTypeIndex.LunarCoin, 1);
             bought.available = false;
-            Engine.Simulate(0.5f);
+            Engine.Simulate(0.52f);
             Assert.Equal(46, chest.cost);
             Assert.Equal(25, bought.cost);
             Assert.Equal(1, lunar.cost);
             chest.cost = 56;
-            Engine.Simulate(0.5f);
+            Engine.Simulate(0.52f);
             Assert.Equal(56, chest.cost);
             second.RemoveItemPermanent(HexOfMildDiscomfort.ItemDef, 2);
             first.RemoveItemPermanent(HexOfMildDiscomfort.ItemDef, 1);
-            Engine.Simulate(0.5f);
+            Engine.Simulate(0.52f);
             Assert.Equal(35, chest.cost);
         }
 
