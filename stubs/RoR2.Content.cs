@@ -121,12 +121,6 @@ namespace RoR2
         public static ItemDef.Pair[] GetItemPairsForRelationship(ItemRelationshipType type) =>
             relationships.TryGetValue(type, out ItemDef.Pair[] pairs) ? pairs : new ItemDef.Pair[0];
 
-        internal static void Init(IEnumerable<ItemDef> defs)
-        {
-            itemDefs = defs.ToArray();
-            for (int i = 0; i < itemDefs.Length; i++) itemDefs[i].itemIndex = (ItemIndex)i;
-        }
-
         /// <summary>Keeps the pairs of each relationship type; hookable.</summary>
         public static void SetItemRelationships(ItemRelationshipProvider[] providers) =>
             On.RoR2.ItemCatalog.SetItemRelationshipsChain.Compose(p =>
@@ -216,15 +210,13 @@ namespace RoR2
         /// </summary>
         public static void Startup()
         {
-            var items = GameAssets.OwnItems().Concat(ItemAPI.items).ToList();
-            ItemCatalog.Init(items);
-            EquipmentCatalog.equipmentDefs = new[] { RoR2Content.Equipment.Fruit = GameAssets.Equipment("Fruit") }.Concat(ItemAPI.equipment).ToArray();
-            for (int i = 0; i < EquipmentCatalog.equipmentDefs.Length; i++) EquipmentCatalog.equipmentDefs[i].equipmentIndex = (EquipmentIndex)i;
+            RoR2Content.Equipment.Fruit = new EquipmentDef { name = "Fruit", nameToken = "FRUIT_NAME" };
+            ItemCatalog.itemDefs = Indexed(GameAssets.OwnItems().Concat(ItemAPI.items), (d, i) => d.itemIndex = (ItemIndex)i);
+            EquipmentCatalog.equipmentDefs = Indexed(ItemAPI.equipment.Prepend(RoR2Content.Equipment.Fruit), (d, i) => d.equipmentIndex = (EquipmentIndex)i);
             PickupCatalog.Init();
-            BuffCatalog.buffDefs = ContentAddition.buffs.ToArray();
-            for (int i = 0; i < BuffCatalog.buffDefs.Length; i++) BuffCatalog.buffDefs[i].buffIndex = (BuffIndex)i;
-            BodyCatalog.bodyPrefabs = GameAssets.bodyKeys.Select(k => UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(k).WaitForCompletion()).Concat(ContentAddition.bodies).ToArray();
-            for (int i = 0; i < BodyCatalog.bodyPrefabs.Length; i++) BodyCatalog.bodyPrefabs[i].GetComponent<CharacterBody>().bodyIndex = (BodyIndex)i;
+            BuffCatalog.buffDefs = Indexed(ContentAddition.buffs, (d, i) => d.buffIndex = (BuffIndex)i);
+            BodyCatalog.bodyPrefabs = Indexed(GameAssets.bodyKeys.Select(k => UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(k).WaitForCompletion())
+                .Concat(ContentAddition.bodies), (b, i) => b.GetComponent<CharacterBody>().bodyIndex = (BodyIndex)i);
 
             var own = ScriptableObject.CreateInstance<ItemRelationshipProvider>();
             own.relationshipType = DLC1Content.ItemRelationshipTypes.ContagiousItem;
@@ -239,6 +231,14 @@ namespace RoR2
             var application = new GameObject("RoR2Application");
             DontDestroyOnLoad(application);
             application.AddComponent<RoR2Application>();
+        }
+
+        /// <summary>A catalog's entries in order, each given its index.</summary>
+        static T[] Indexed<T>(IEnumerable<T> defs, Action<T, int> setIndex)
+        {
+            T[] array = defs.ToArray();
+            for (int i = 0; i < array.Length; i++) setIndex(array[i], i);
+            return array;
         }
     }
 
@@ -413,6 +413,5 @@ namespace RoR2
             };
         }
 
-        internal static EquipmentDef Equipment(string name) => new EquipmentDef { name = name, nameToken = name.ToUpperInvariant() + "_NAME" };
     }
 }
