@@ -412,6 +412,5 @@ namespace RoR2
                 RoR2Content.Items.MinionLeash = item("MinionLeash", ItemTier.NoTier, true)
             };
         }
-
     }
 }
