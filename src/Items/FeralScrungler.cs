@@ -218,6 +218,8 @@ namespace LowKeyMidItems.Items
             }
             if (age >= Lifetime)
             {
+                // Destroy waits for the frame's end; disabling stops the physics steps before it.
+                enabled = false;
                 NetworkServer.Destroy(gameObject);
             }
         }

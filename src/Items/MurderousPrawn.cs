@@ -141,6 +141,8 @@ namespace LowKeyMidItems.Items
                 damageColorIndex = DamageColorIndex.Void,
                 attackerFiltering = AttackerFiltering.NeverHitSelf
             }.Fire();
+            // Destroy waits for the frame's end; disabling stops the physics steps before it.
+            enabled = false;
             Destroy(gameObject);
         }
     }
