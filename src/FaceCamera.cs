@@ -12,7 +12,7 @@ namespace LowKeyMidItems
         private void LateUpdate()
         {
             var cameras = CameraRigController.readOnlyInstancesList;
-            if (cameras.Count == 0 || !(bool)cameras[0].sceneCam)
+            if (cameras.Count == 0 || !cameras[0].sceneCam)
             {
                 return;
             }

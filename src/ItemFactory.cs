@@ -102,7 +102,7 @@ namespace LowKeyMidItems
         /// </summary>
         public static int Count(CharacterBody body, ItemDef def)
         {
-            if (!(bool)body || !(bool)body.inventory)
+            if (!body || !body.inventory)
             {
                 return 0;
             }
@@ -112,7 +112,7 @@ namespace LowKeyMidItems
 
         public static int Count(CharacterMaster master, ItemDef def)
         {
-            if (!(bool)master || !(bool)master.inventory)
+            if (!master || !master.inventory)
             {
                 return 0;
             }

@@ -15,7 +15,7 @@ namespace LowKeyMidItems
             GameObject body = PrefabAPI.InstantiateClone(ModAssets.Load<GameObject>(key), name, true);
             CharacterBody bodyComponent = body.GetComponent<CharacterBody>();
             bodyComponent.baseNameToken = nameToken;
-            if ((bool)portrait)
+            if (portrait)
             {
                 bodyComponent.portraitIcon = portrait.texture;
             }
@@ -47,7 +47,7 @@ namespace LowKeyMidItems
                 ignoreTeamMemberLimit = true,
                 useAmbientLevel = false
             }.Perform();
-            if ((bool)minion)
+            if (minion)
             {
                 // The leash item is given only when the summon succeeded; Perform can return null.
                 minion.inventory.GiveItemPermanent(RoR2Content.Items.MinionLeash, 1);

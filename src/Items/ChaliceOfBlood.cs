@@ -37,7 +37,7 @@ namespace LowKeyMidItems.Items
                 return;
             }
             CharacterBody target = FindTarget(self);
-            if ((bool)target)
+            if (target)
             {
                 FeralScrungler.ApplyBlib(target, self.master);
             }
@@ -61,7 +61,7 @@ namespace LowKeyMidItems.Items
             foreach (HurtBox hurtBox in search.GetResults())
             {
                 // Takes the nearest living hurt box; null when nothing in range qualifies.
-                if ((bool)hurtBox.healthComponent && hurtBox.healthComponent.alive)
+                if (hurtBox.healthComponent && hurtBox.healthComponent.alive)
                 {
                     return hurtBox.healthComponent.body;
                 }
@@ -75,14 +75,14 @@ namespace LowKeyMidItems.Items
         /// </summary>
         public static void OnBlibApplied(CharacterMaster source)
         {
-            if (!(bool)source || ItemFactory.Count(source, ItemDef) <= 0)
+            if (!source || ItemFactory.Count(source, ItemDef) <= 0)
             {
                 return;
             }
             Run run = Run.instance;
             // Skipped once game over has begun, so several blibs in one frame don't start it
             // twice.
-            if (!(bool)run || run.isGameOverServer)
+            if (!run || run.isGameOverServer)
             {
                 return;
             }

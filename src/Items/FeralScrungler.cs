@@ -62,7 +62,7 @@ namespace LowKeyMidItems.Items
         {
             // The None check stops an uncatalogued body from matching while the prefab's index is
             // also None.
-            return (bool)body && body.bodyIndex != BodyIndex.None && body.bodyIndex == BodyCatalog.FindBodyIndex(scrunglerBodyPrefab);
+            return body && body.bodyIndex != BodyIndex.None && body.bodyIndex == BodyCatalog.FindBodyIndex(scrunglerBodyPrefab);
         }
 
         private static GameObject CreateBubblePrefab()
@@ -108,7 +108,7 @@ namespace LowKeyMidItems.Items
 
         private static void OnCharacterDeath(DamageReport report)
         {
-            if (!NetworkServer.active || !(bool)report.victimBody)
+            if (!NetworkServer.active || !report.victimBody)
             {
                 return;
             }
@@ -122,7 +122,7 @@ namespace LowKeyMidItems.Items
             {
                 foreach (CharacterBody scrungler in livingScrunglers)
                 {
-                    if ((bool)scrungler && scrungler.healthComponent.alive && TeamManager.IsTeamEnemy(scrungler.teamComponent.teamIndex, victim.teamComponent.teamIndex)
+                    if (scrungler && scrungler.healthComponent.alive && TeamManager.IsTeamEnemy(scrungler.teamComponent.teamIndex, victim.teamComponent.teamIndex)
                         && (scrungler.corePosition - victim.corePosition).sqrMagnitude <= EliteDeathRadius * EliteDeathRadius)
                     {
                         // Only the first nearby living scrungler counts, so one elite death gives
@@ -137,7 +137,7 @@ namespace LowKeyMidItems.Items
             int stack = ItemFactory.Count(killerMaster, ItemDef);
             // A killer who already owns a live scrungler can't roll another, so each owner has at
             // most one.
-            if (stack <= 0 || !(bool)report.attackerBody || OwnsScrungler(killerMaster))
+            if (stack <= 0 || !report.attackerBody || OwnsScrungler(killerMaster))
             {
                 return;
             }
@@ -152,7 +152,7 @@ namespace LowKeyMidItems.Items
         {
             foreach (CharacterBody scrungler in livingScrunglers)
             {
-                if ((bool)scrungler && (bool)scrungler.master && scrungler.master.minionOwnership.ownerMaster == owner)
+                if (scrungler && scrungler.master && scrungler.master.minionOwnership.ownerMaster == owner)
                 {
                     return true;
                 }
@@ -162,7 +162,7 @@ namespace LowKeyMidItems.Items
 
         private static void ApplyBlib(On.RoR2.HealthComponent.orig_TakeDamage orig, HealthComponent self, DamageInfo damageInfo)
         {
-            if ((bool)self.body && (damageInfo.damageType.damageTypeExtended & DamageTypeExtended.Electrical) != 0)
+            if (self.body && (damageInfo.damageType.damageTypeExtended & DamageTypeExtended.Electrical) != 0)
             {
                 int count = self.body.GetBuffCount(Blib);
                 if (count > 0)
@@ -237,7 +237,7 @@ namespace LowKeyMidItems.Items
                 foreach (TeamComponent member in TeamComponent.GetTeamMembers(team))
                 {
                     CharacterBody body = member.body;
-                    if ((bool)body && (bool)body.healthComponent && body.healthComponent.alive
+                    if (body && body.healthComponent && body.healthComponent.alive
                         && (body.corePosition - transform.position).sqrMagnitude <= Radius * Radius
                         && blibbed.Add(body.healthComponent))
                     {

@@ -31,7 +31,7 @@ namespace LowKeyMidItems.Items
                 // frame.
                 orig(self, deltaTime);
                 DismembermentBehavior behavior = self.GetComponent<DismembermentBehavior>();
-                if ((bool)behavior && (bool)self.modelTransform)
+                if (behavior && self.modelTransform)
                 {
                     behavior.Crawl(self.modelTransform);
                 }

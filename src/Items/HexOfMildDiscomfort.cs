@@ -34,7 +34,7 @@ namespace LowKeyMidItems.Items
 
         private static void UpdateChestPrices()
         {
-            if (!NetworkServer.active || !(bool)Run.instance)
+            if (!NetworkServer.active || !Run.instance)
             {
                 return;
             }
@@ -59,12 +59,12 @@ namespace LowKeyMidItems.Items
             foreach (ChestBehavior chestBehavior in InstanceTracker.GetInstancesList<ChestBehavior>())
             {
                 PurchaseInteraction purchase = chestBehavior.GetComponent<PurchaseInteraction>();
-                if (!(bool)purchase || purchase.costType != CostTypeIndex.Money || !purchase.available)
+                if (!purchase || purchase.costType != CostTypeIndex.Money || !purchase.available)
                 {
                     continue;
                 }
                 DiscomfortFee discomfort = chestBehavior.GetComponent<DiscomfortFee>();
-                if (!(bool)discomfort)
+                if (!discomfort)
                 {
                     // Chests never touched stay untouched while the fee is zero.
                     if (fee == 0)
