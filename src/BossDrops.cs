@@ -40,7 +40,7 @@ namespace LowKeyMidItems
             }
             // The list is filled before the original runs, so the additions are part of the pool
             // it draws from.
-            orig.Invoke(self);
+            orig(self);
         }
     }
 }

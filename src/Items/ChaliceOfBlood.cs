@@ -31,7 +31,7 @@ namespace LowKeyMidItems.Items
         /// </summary>
         private static void OnSkillActivated(On.RoR2.CharacterBody.orig_OnSkillActivated orig, CharacterBody self, GenericSkill skill)
         {
-            orig.Invoke(self, skill);
+            orig(self, skill);
             if (!NetworkServer.active || ItemFactory.Count(self, ItemDef) <= 0 || !Util.CheckRoll(BlibChance, self.master))
             {
                 return;

@@ -171,7 +171,7 @@ namespace LowKeyMidItems.Items
                     damageInfo.damage *= 1.03f + 0.01f * (count - 1);
                 }
             }
-            orig.Invoke(self, damageInfo);
+            orig(self, damageInfo);
         }
     }
 
