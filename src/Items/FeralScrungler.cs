@@ -55,7 +55,7 @@ namespace LowKeyMidItems.Items
             };
             CharacterBody.onBodyDestroyGlobal += body => livingScrunglers.Remove(body);
             GlobalEventManager.onCharacterDeathGlobal += OnCharacterDeath;
-            On.RoR2.HealthComponent.TakeDamage += ApplyBlib;
+            On.RoR2.HealthComponent.TakeDamage += AmplifyElectricDamage;
         }
 
         private static bool IsScrungler(CharacterBody body)
@@ -160,7 +160,7 @@ namespace LowKeyMidItems.Items
             return false;
         }
 
-        private static void ApplyBlib(On.RoR2.HealthComponent.orig_TakeDamage orig, HealthComponent self, DamageInfo damageInfo)
+        private static void AmplifyElectricDamage(On.RoR2.HealthComponent.orig_TakeDamage orig, HealthComponent self, DamageInfo damageInfo)
         {
             if (self.body && (damageInfo.damageType.damageTypeExtended & DamageTypeExtended.Electrical) != 0)
             {
