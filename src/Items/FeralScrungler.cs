@@ -187,7 +187,7 @@ namespace LowKeyMidItems.Items
         private Transform sphere;
         private float age;
         private float pulseTimer;
-        private readonly System.Collections.Generic.HashSet<HealthComponent> blibbed = new System.Collections.Generic.HashSet<HealthComponent>();
+        private readonly HashSet<HealthComponent> blibbed = new HashSet<HealthComponent>();
 
         private void Awake()
         {
