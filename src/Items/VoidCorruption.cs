@@ -15,12 +15,12 @@ namespace LowKeyMidItems.Items
             // void items replace their normal counterparts.
             On.RoR2.ItemCatalog.SetItemRelationships += delegate (On.RoR2.ItemCatalog.orig_SetItemRelationships orig, ItemRelationshipProvider[] providers)
             {
-                var relationships = ScriptableObject.CreateInstance<ItemRelationshipProvider>();
-                relationships.name = "LKM_VoidCorruption";
+                var provider = ScriptableObject.CreateInstance<ItemRelationshipProvider>();
+                provider.name = "LKM_VoidCorruption";
                 // In each pair, itemDef1 is the item that gets corrupted and itemDef2 the item it
                 // becomes.
-                relationships.relationshipType = DLC1Content.ItemRelationshipTypes.ContagiousItem;
-                relationships.relationships = new ItemDef.Pair[]
+                provider.relationshipType = DLC1Content.ItemRelationshipTypes.ContagiousItem;
+                provider.relationships = new ItemDef.Pair[]
                 {
                     new() {
                         itemDef1 = FeralScrungler.ItemDef,
@@ -33,7 +33,7 @@ namespace LowKeyMidItems.Items
                 };
                 // The provider array is grown by one; the changed array is what is passed on to
                 // the original method.
-                ArrayUtils.ArrayAppend(ref providers, ref relationships);
+                ArrayUtils.ArrayAppend(ref providers, ref provider);
                 orig(providers);
             };
         }
