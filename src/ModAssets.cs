@@ -42,12 +42,12 @@ namespace LowKeyMidItems
                     LowKeyMidItemsPlugin.Log.LogError("Missing embedded icon '" + name + "'");
                     return null;
                 }
-                byte[] pixels = new byte[stream.Length];
-                stream.Read(pixels, 0, pixels.Length);
+                byte[] png = new byte[stream.Length];
+                stream.Read(png, 0, png.Length);
                 // The 2x2 size is a placeholder; LoadImage resizes the texture to the PNG's real
                 // size.
                 Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-                ImageConversion.LoadImage(texture, pixels);
+                ImageConversion.LoadImage(texture, png);
                 texture.wrapMode = TextureWrapMode.Clamp;
                 texture.name = name;
                 Sprite sprite = Sprite.Create(
