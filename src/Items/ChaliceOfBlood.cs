@@ -87,12 +87,11 @@ namespace LowKeyMidItems.Items
                 return;
             }
             CharacterBody sourceBody = source.GetBody();
-            Chat.SimpleChatMessage message = new Chat.SimpleChatMessage
+            Chat.SendBroadcastChat(new Chat.SimpleChatMessage
             {
                 baseToken = "LKM_CHALICE_WIN",
                 paramTokens = new[] { sourceBody ? sourceBody.GetUserName() : "Someone" }
-            };
-            Chat.SendBroadcastChat(message);
+            });
             run.BeginGameOver(RoR2Content.GameEndings.MainEnding);
         }
     }
