@@ -23,7 +23,7 @@ namespace LowKeyMidItems.Items
                 "you kinda <style=cIsHealth>smell bad</style>, reducing your <style=cIsHealth>maximum health</style> by <style=cIsHealth>10%</style> <style=cStack>(+10% per stack)</style>.",
                 "Don't ask where it came from. Don't ask what it's from. Definitely don't ask why everything that sees it drops dead.\n\n" +
                 "The smell is, unfortunately, part of the deal.",
-                new[] { ItemTag.Damage, ItemTag.OnKillEffect });
+                ItemTag.Damage, ItemTag.OnKillEffect);
 
             StareKillEffect = ModAssets.Load<GameObject>("RoR2/Base/Common/VFX/OmniExplosionVFXQuick.prefab");
 
