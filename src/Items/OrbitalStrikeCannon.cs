@@ -135,7 +135,7 @@ namespace LowKeyMidItems.Items
         {
             if (!NetworkServer.active || !Run.instance) return;
             // Nothing is recycled when the destroy comes from unloading the scene.
-            if (!gameObject.scene.isLoaded) return;   // the scene itself is being unloaded
+            if (!gameObject.scene.isLoaded) return;
             Vector3 center = transform.position;
             foreach (var pickup in Object.FindObjectsOfType<GenericPickupController>())
             {
